@@ -46,7 +46,7 @@ public class RealLife : Script
         Function.Call(Hash._SET_TEXT_COMPONENT_FORMAT, "STRING");
         Function.Call(Hash._ADD_TEXT_COMPONENT_STRING, text);
         Function.Call(Hash._DISPLAY_HELP_TEXT_FROM_STRING_LABEL, time, 1);
-        Function.Call(Hash._SET_TEXT_BACKGROUND_COLOR, 49, 136, 222, 255);
+        Function.Call(Hash.SET_TEXT_COLOUR, 49, 136, 222, 255);
     }
     public void PoliceText()
     {
@@ -162,14 +162,14 @@ public class RealLife : Script
             // Emergency vehicles are also exempt, so driving one skips the whole offence logic.
             if (vehicle.Model.Equals("Police") || vehicle.Model.Equals("Police2") || vehicle.Model.Equals("Police3") || vehicle.Model.Equals("Police4") || vehicle.Model.Equals("FBI") || vehicle.Model.Equals("FBI2") || vehicle.Model.Equals("FireTruck") || vehicle.Model.Equals("Policeb") || vehicle.Model.Equals("PoliceT") || vehicle.Model.Equals("PoliceOld1") || vehicle.Model.Equals("PoliceOld2") || vehicle.Model.Equals("Ambulance")) return;
             float radius = 350;
-            Vehicle border1 = Function.Call<Vehicle>(Hash.ADD_BOAT_SAFEZONE, pp.X, pp.Y, pp.Z, radius, 2046537925, 70);
-            Vehicle border2 = Function.Call<Vehicle>(Hash.ADD_BOAT_SAFEZONE, pp.X, pp.Y, pp.Z, radius, 2667966719, 70);
-            Vehicle border3 = Function.Call<Vehicle>(Hash.ADD_BOAT_SAFEZONE, pp.X, pp.Y, pp.Z, radius, 1912215274, 70);
-            Vehicle border4 = Function.Call<Vehicle>(Hash.ADD_BOAT_SAFEZONE, pp.X, pp.Y, pp.Z, radius, 2321795077, 70);
-            Vehicle border5 = Function.Call<Vehicle>(Hash.ADD_BOAT_SAFEZONE, pp.X, pp.Y, pp.Z, radius, 4260343621, 70);
-            Vehicle border6 = Function.Call<Vehicle>(Hash.ADD_BOAT_SAFEZONE, pp.X, pp.Y, pp.Z, radius, 1127131465, 70);
-            Vehicle border7 = Function.Call<Vehicle>(Hash.ADD_BOAT_SAFEZONE, pp.X, pp.Y, pp.Z, radius, 2647026245, 70);
-            Prop safezone501 = Function.Call<Prop>(Hash.ADD_BLIP_FOR_RADIUS, pp.X, pp.Y, pp.Z, radius, 1186047406, true);
+            Vehicle border1 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 2046537925, 70);
+            Vehicle border2 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 2667966721, 70);
+            Vehicle border3 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 1912215274, 70);
+            Vehicle border4 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 2321795001, 70);
+            Vehicle border5 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 4260343491, 70);
+            Vehicle border6 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 1127131465, 70);
+            Vehicle border7 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 2647026068, 70);
+            Prop safezone501 = Function.Call<Prop>(Hash.GET_CLOSEST_OBJECT_OF_TYPE, pp.X, pp.Y, pp.Z, radius, 1186047406, true);
             // When the add-on is off, the offence checks and the ticket and chase steps are all
             // skipped.
             if (!modActive) { return; }
@@ -315,12 +315,12 @@ public class RealLife : Script
             // The guard is tracked before it is set up, so the cap counts it even if a later step
             // has no effect.
             group_members.Add(bodyguard1);
-            int groupId = Function.Call<int>(Hash.GET_PLAYER_GROUP, player_ped.ID);
-            Function.Call(Hash.SET_PED_GROUP_MEMBER, bodyguard1.ID, groupId);
+            int groupId = Function.Call<int>(Hash.GET_PLAYER_GROUP, player_ped.Handle);
+            Function.Call(Hash.SET_PED_AS_GROUP_MEMBER, bodyguard1.Handle, groupId);
             bodyguard1.Task.ClearAllImmediately();
             Function.Call(Hash.SET_PED_ARMOUR, bodyguard1, 50000, 0);
             Function.Call(Hash.SET_PED_CAN_SWITCH_WEAPON, bodyguard1, true);
-            Function.Call(Hash.SET_PED_INFINITE_AMMO, bodyguard1.ID, 453432689, 200, true, true);
+            Function.Call(Hash.SET_PED_INFINITE_AMMO, bodyguard1.Handle, 453432689, 200, true, true);
             Function.Call(Hash.SET_PED_INFINITE_AMMO, bodyguard1, 453432689, 200, true, true);
 
             Function.Call(Hash.SET_PED_AS_GROUP_MEMBER, bodyguard1, true);
@@ -338,7 +338,7 @@ public class RealLife : Script
             Ped ped = Game.Player.Character;
             PrintText("Player position: " + ped.Position + " ", 15000);
         }
-        else if (e.KeyCode == System.Windows.Forms.Keys.Next && modActive)
+        else if (e.KeyCode == (System.Windows.Forms.Keys)keypressoff && modActive)
         {
             UI.Notify("Real Police Offenses by Alrolor turned off\nTo turn it on again press PageUp");
             modActive = false;
@@ -350,7 +350,7 @@ public class RealLife : Script
             if (refused) refused = false;
             if (accepted) accepted = false;
         }
-        else if (e.KeyCode == System.Windows.Forms.Keys.Prior && !modActive)
+        else if (e.KeyCode == (System.Windows.Forms.Keys)keypresson && !modActive)
         {
             UI.Notify("Real Police Offenses by Alrolor turned on\nTo turn it off again press PageDown");
             modActive = true;
