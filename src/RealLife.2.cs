@@ -40,11 +40,11 @@ public class RealLife: Script
     }
     public void PrintText(string text, int time)
     {
+        // The colour is set before the subtitle is queued.
+        Function.Call(Hash.SET_TEXT_COLOUR, 49, 136, 222, 255);
         Function.Call(Hash._SET_TEXT_ENTRY_2, "STRING");
         Function.Call(Hash.ADD_TEXT_COMPONENT_SUBSTRING_PLAYER_NAME, text);
         Function.Call(Hash._DRAW_SUBTITLE_TIMED, time, 1);
-        // The colour is set after the subtitle has been queued.
-        Function.Call(Hash.SET_TEXT_COLOUR, 49, 136, 222, 255);
     }
     public void NotifyText(string text)
     {
@@ -107,14 +107,14 @@ public class RealLife: Script
             for(int i = 0; i < group_members.Count; i++)// dann alle mobs killen
             {
                 group_members[i].Kill();
-                group_members.RemoveAt(i);// Liste leeren
+                group_members.RemoveAt(i--);// Liste leeren
             }
         }
         for(int i=0; i<group_members.Count; i++)// gucke ob die mobs überhaupt noch da sind
         {
             if (group_members[i].IsDead)
             {
-                group_members.RemoveAt(i);// sonst aus liste entfernen
+                group_members.RemoveAt(i--);// sonst aus liste entfernen
             }
         }
         // The player is on foot, so there is nothing to check this tick.
@@ -139,13 +139,13 @@ public class RealLife: Script
             Vehicle copVehicles1 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, playerPosition.X, playerPosition.Y, playerPosition.Z,
                 radius, 2046537925, 70);
             Vehicle copVehicles2 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, playerPosition.X, playerPosition.Y, playerPosition.Z,
-                radius, 2.6679667E+09f, 70);
+                radius, 2667966721, 70);
             Vehicle copVehicles3 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, playerPosition.X, playerPosition.Y, playerPosition.Z,
                 radius, 1912215274, 70);
             Vehicle copVehicles4 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, playerPosition.X, playerPosition.Y, playerPosition.Z,
-                radius, 2.321795E+09f, 70);
+                radius, 2321795001, 70);
             Vehicle copVehicles5 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, playerPosition.X, playerPosition.Y, playerPosition.Z,
-                radius, 4.2603436E+09f, 70); // alles hashes von polizei und co, alte hashes (fbi2 und co)
+                radius, 4260343491, 70); // alles hashes von polizei und co, alte hashes (fbi2 und co)
             if (Entity.Exists(copVehicles1) || Entity.Exists(copVehicles2) 
             || Entity.Exists(copVehicles3) || Entity.Exists(copVehicles4) 
             || Entity.Exists(copVehicles5))

@@ -26,10 +26,10 @@ public class RealLife : Script {
 		Interval = 10;
 	}
 	public void PrintText (string text, int time) {
+		Function.Call((Hash)0xBE6B23FFA53FB442, 49, 136, 222, 255);
 		Function.Call((Hash)0xB87A37EEB7FAA67D, "STRING");
 		Function.Call(Hash._0x6C188BE134E074AA, text);
 		Function.Call(Hash._0x9D77056A75570155, time, 1);
-		Function.Call((Hash)0xBE6B23FFA53FB442, 49, 136, 222, 255);
 	}
 	public void NotifyText (string text) {
 		GTA.UI.Notify (text);
@@ -102,7 +102,7 @@ public class RealLife : Script {
 		Vehicle SpeedCam2 = Function.Call<GTA.Vehicle>(Hash.GET_CLOSEST_VEHICLE, PlayerPosition.X, PlayerPosition.Y, PlayerPosition.Z, speedRadarRadius, 2667966721, 70);
 		Vehicle SpeedCam3 = Function.Call<GTA.Vehicle>(Hash.GET_CLOSEST_VEHICLE, PlayerPosition.X, PlayerPosition.Y, PlayerPosition.Z, speedRadarRadius, 1912215274, 70);
 		Vehicle SpeedCam4 = Function.Call<GTA.Vehicle>(Hash.GET_CLOSEST_VEHICLE, PlayerPosition.X, PlayerPosition.Y, PlayerPosition.Z, speedRadarRadius, 2321795001, 70);
-		Vehicle SpeedCam5 = Function.Call<GTA.Vehicle>(Hash.GET_CLOSEST_VEHICLE, PlayerPosition.X, PlayerPosition.Y, PlayerPosition.Z, speedRadarRadius, 4260343593, 70);
+		Vehicle SpeedCam5 = Function.Call<GTA.Vehicle>(Hash.GET_CLOSEST_VEHICLE, PlayerPosition.X, PlayerPosition.Y, PlayerPosition.Z, speedRadarRadius, 4260343491, 70);
 		if ((Entity.Exists (SpeedCam1)) || (Entity.Exists (SpeedCam2)) || (Entity.Exists (SpeedCam3)) || (Entity.Exists (SpeedCam4)) || (Entity.Exists (SpeedCam5))) { // Check if any police vehicle is nearby.
 			float currentSpeed = oldVehicle.Speed;
 			// Bounds are exclusive, so a speed of exactly 38 or 42 gets no message.
@@ -137,8 +137,8 @@ public class RealLife : Script {
 			}
 			else if (vehicleHealth < 500f)
 			{
-				// Assigns rather than raises, so a higher wanted level drops to 2.
-				player.WantedLevel = 2;
+				// Raises to 2 and keeps a higher wanted level.
+				player.WantedLevel = Math.Max(player.WantedLevel, 2);
 				PrintText ("POLICE: We will stop you now!", 2500);
 				Wait (35000);
 				PrintText ("POLICE: Stop the car immedeatly!", 2500);

@@ -43,10 +43,10 @@ public class RealLife : Script
     }
     public void PrintText(string text, int time)
     {
+        Function.Call(Hash.SET_TEXT_COLOUR, 49, 136, 222, 255);
         Function.Call(Hash._SET_TEXT_COMPONENT_FORMAT, "STRING");
         Function.Call(Hash._ADD_TEXT_COMPONENT_STRING, text);
         Function.Call(Hash._DISPLAY_HELP_TEXT_FROM_STRING_LABEL, time, 1);
-        Function.Call(Hash.SET_TEXT_COLOUR, 49, 136, 222, 255);
     }
     public void PoliceText()
     {
@@ -142,11 +142,11 @@ public class RealLife : Script
             for (int i = 0; i < group_members.Count; i++)
             {
                 group_members[i].Kill();
-                group_members.RemoveAt(i);
+                group_members.RemoveAt(i--);
             }
         }
 
-        for (int i = 0; i < group_members.Count; i++) { if (group_members[i].IsDead) { group_members.RemoveAt(i); } }
+        for (int i = 0; i < group_members.Count; i++) { if (group_members[i].IsDead) { group_members.RemoveAt(i--); } }
         // Everything below needs a vehicle. On foot the tick ends here, so the ticket, chase and
         // death resets below never run while walking.
         if (!Entity.Exists(vehicle)) return;
@@ -315,7 +315,7 @@ public class RealLife : Script
             // The guard is tracked before it is set up, so the cap counts it even if a later step
             // has no effect.
             group_members.Add(bodyguard1);
-            int groupId = Function.Call<int>(Hash.GET_PLAYER_GROUP, player_ped.Handle);
+            int groupId = Function.Call<int>(Hash.GET_PLAYER_GROUP, player.Handle);
             Function.Call(Hash.SET_PED_AS_GROUP_MEMBER, bodyguard1.Handle, groupId);
             bodyguard1.Task.ClearAllImmediately();
             Function.Call(Hash.SET_PED_ARMOUR, bodyguard1, 50000, 0);
@@ -323,7 +323,7 @@ public class RealLife : Script
             Function.Call(Hash.SET_PED_INFINITE_AMMO, bodyguard1.Handle, 453432689, 200, true, true);
             Function.Call(Hash.SET_PED_INFINITE_AMMO, bodyguard1, 453432689, 200, true, true);
 
-            Function.Call(Hash.SET_PED_AS_GROUP_MEMBER, bodyguard1, true);
+            Function.Call(Hash.SET_PED_AS_GROUP_MEMBER, bodyguard1, groupId);
         }
         else if (e.KeyCode == System.Windows.Forms.Keys.NumPad6 && modActive && group_members.Count > 0)
         {

@@ -192,7 +192,7 @@ public class RealLifeTests
         Assert.Contains("help: Guard Spawned! (2500 ms)", Screen.Lines);
         Assert.Contains(guard.Model.ToString(), new[] { "u_m_m_bankman", "u_m_m_fibarchitect", "G_M_M_ArmBoss_01", "ig_fbisuit_01", "s_m_y_doorman_01" });
         Assert.Equal("X:-1037 Y:-2732 Z:20", guard.Position.ToString());
-        Assert.Contains("native: SET_PED_AS_GROUP_MEMBER(" + guard.Handle + ", 1)", Screen.Lines);
+        Assert.Equal(new[] { "native: SET_PED_AS_GROUP_MEMBER(" + guard.Handle + ", 0)" }, Screen.Lines.Where(line => line.StartsWith("native: SET_PED_AS_GROUP_MEMBER")).Distinct());
         Assert.Contains("native: SET_PED_ARMOUR(" + guard.Handle + ", 50000, 0)", Screen.Lines);
         Assert.Contains("native: SET_PED_INFINITE_AMMO(" + guard.Handle + ", 453432689, 200, True, True)", Screen.Lines);
         for (int i = 0; i < 5; i++) host.Run("NumPad3");

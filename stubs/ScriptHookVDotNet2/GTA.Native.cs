@@ -104,7 +104,8 @@ namespace GTA.Native
                     result = Closest<Prop>(arguments);
                     break;
                 case Hash.GET_PLAYER_GROUP:
-                    result = Game.Player.Group;
+                    // No other player index has a group.
+                    result = (uint)arguments[0].Value == Game.Player.Handle ? Game.Player.Group : -1;
                     break;
                 default:
                     throw new NotImplementedException("The stand-in does not know the native " + hash + ".");

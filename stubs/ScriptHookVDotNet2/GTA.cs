@@ -53,13 +53,15 @@ namespace GTA
     {
         private int money = 10000;
         private int wantedLevel = 0;
-        internal int Group = 1;
+        internal int Group = 0;
 
         internal Player(Ped character)
         {
             Character = character;
         }
 
+        // The player's index; the only player is 0.
+        public int Handle { get { return 0; } }
         public Ped Character { get; private set; }
         public Vehicle LastVehicle { get; internal set; }
         public bool IsDead { get { return Character.IsDead; } }
