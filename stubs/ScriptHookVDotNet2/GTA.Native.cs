@@ -104,8 +104,8 @@ namespace GTA.Native
                     result = Closest<Prop>(arguments);
                     break;
                 case Hash.GET_PLAYER_GROUP:
-                    // No other player index has a group.
-                    result = (uint)arguments[0].Value == Game.Player.Handle ? Game.Player.Group : -1;
+                    // The player's group is 0; no other player index has a group.
+                    result = (uint)arguments[0].Value == Game.Player.Handle ? 0 : -1;
                     break;
                 default:
                     throw new NotImplementedException("The stand-in does not know the native " + hash + ".");

@@ -53,7 +53,6 @@ namespace GTA
     {
         private int money = 10000;
         private int wantedLevel = 0;
-        internal int Group = 0;
 
         internal Player(Ped character)
         {
