@@ -58,8 +58,6 @@ public class RealLife : Script
     }
     public void PoliceText2()
     {
-        Random rnd = new Random();
-
         Ped ped = Game.Player.Character;
         Vehicle vehicle = Function.Call<Vehicle>(Hash.GET_VEHICLE_PED_IS_USING, ped, false);
         PrintText("POLICE: Suspect is resisting the speeding ticket. Plate number is " + vehicle.NumberPlate + ", we're in pursuit!", 6500);
@@ -178,7 +176,6 @@ public class RealLife : Script
                 if (Entity.Exists(border1) || Entity.Exists(border2) || Entity.Exists(border3) || Entity.Exists(border4) || Entity.Exists(border5) || Entity.Exists(border6) || Entity.Exists(border7) || (Entity.Exists(safezone501) && modActive))
                 {
                     float speed = vehicle.Speed;
-                    Random rand = new Random();
                     // vehicle.Speed is in metres per second, so this band is about 130 to 151
                     // km/h. Both bounds are strict, so a speed of exactly 36 or 42 matches neither
                     // branch. noWarning silences this mild warning once a ticket is pending.
@@ -304,7 +301,6 @@ public class RealLife : Script
         if (e.KeyCode == System.Windows.Forms.Keys.NumPad3 && group_members.Count < max_companions && modActive)
         {
             PrintText("Guard Spawned!", 2500);
-            Vehicle player_vehicle = Game.Player.LastVehicle;
             Ped player_ped = Game.Player.Character;
             Player player = Game.Player;
             Vector3 position = player_ped.Position + player_ped.ForwardVector * 5;

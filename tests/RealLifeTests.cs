@@ -97,7 +97,7 @@ public class RealLifeTests
             }
             else
             {
-                Assert.Contains("help: POLICE: Suspect is resisting the speeding ticket. Plate number is " + Game.Player.LastVehicle.NumberPlate + ", we're in pursuit! (6500 ms)", Screen.Lines);
+                Assert.Contains("help: POLICE: Suspect is resisting the speeding ticket. Plate number is " + Game.Player.Character.CurrentVehicle.NumberPlate + ", we're in pursuit! (6500 ms)", Screen.Lines);
                 Assert.Equal(2, Game.Player.WantedLevel);
             }
         }
@@ -110,7 +110,7 @@ public class RealLifeTests
         Assert.Equal(1, Game.Player.WantedLevel);
         host.Run("wait 2000");
         Assert.Equal(2, Game.Player.WantedLevel);
-        Assert.Matches("^help: POLICE: This is unit [0-9]+, vehicle didn't stop and we're in pursuit now. Plate number is " + Game.Player.LastVehicle.NumberPlate + "! \\(6500 ms\\)$", Help().Last());
+        Assert.Matches("^help: POLICE: This is unit [0-9]+, vehicle didn't stop and we're in pursuit now. Plate number is " + Game.Player.Character.CurrentVehicle.NumberPlate + "! \\(6500 ms\\)$", Help().Last());
     }
 
     [Fact]

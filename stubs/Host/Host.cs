@@ -42,10 +42,7 @@ public class Host
         System.Windows.Forms.Keys key;
         if (words.Length == 0) return;
         else if (words.Length == 2 && words[0] == "wait" && Number(words[1], out x)) Wait((int)x);
-        else if (words.Length == 2 && words[0] == "drive")
-        {
-            ped.CurrentVehicle = Game.Player.LastVehicle = World.CreateVehicle(words[1], ped.Position);
-        }
+        else if (words.Length == 2 && words[0] == "drive") ped.CurrentVehicle = World.CreateVehicle(words[1], ped.Position);
         else if (words.Length == 2 && words[0] == "speed" && vehicle != null && Number(words[1], out x)) vehicle.Speed = x;
         else if (words.Length == 2 && words[0] == "engine" && vehicle != null && Number(words[1], out x)) vehicle.EngineHealth = x;
         else if (words.Length == 4 && words[0] == "goto" && Number(words[1], out x) && Number(words[2], out y) && Number(words[3], out z))

@@ -62,7 +62,6 @@ namespace GTA
         // The player's index; the only player is 0.
         public int Handle { get { return 0; } }
         public Ped Character { get; private set; }
-        public Vehicle LastVehicle { get; internal set; }
         public bool IsDead { get { return Character.IsDead; } }
 
         public int Money
