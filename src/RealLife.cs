@@ -160,20 +160,20 @@ public class RealLife : Script
             // Emergency vehicles are also exempt, so driving one skips the whole offence logic.
             if (vehicle.Model.Equals("Police") || vehicle.Model.Equals("Police2") || vehicle.Model.Equals("Police3") || vehicle.Model.Equals("Police4") || vehicle.Model.Equals("FBI") || vehicle.Model.Equals("FBI2") || vehicle.Model.Equals("FireTruck") || vehicle.Model.Equals("Policeb") || vehicle.Model.Equals("PoliceT") || vehicle.Model.Equals("PoliceOld1") || vehicle.Model.Equals("PoliceOld2") || vehicle.Model.Equals("Ambulance")) return;
             float radius = 350;
-            Vehicle border1 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 2046537925, 70);
-            Vehicle border2 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 2667966721, 70);
-            Vehicle border3 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 1912215274, 70);
-            Vehicle border4 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 2321795001, 70);
-            Vehicle border5 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 4260343491, 70);
-            Vehicle border6 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 1127131465, 70);
-            Vehicle border7 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 2647026068, 70);
-            Prop safezone501 = Function.Call<Prop>(Hash.GET_CLOSEST_OBJECT_OF_TYPE, pp.X, pp.Y, pp.Z, radius, 1186047406, true);
+            Vehicle copVehicle1 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 2046537925, 70);
+            Vehicle copVehicle2 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 2667966721, 70);
+            Vehicle copVehicle3 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 1912215274, 70);
+            Vehicle copVehicle4 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 2321795001, 70);
+            Vehicle copVehicle5 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 4260343491, 70);
+            Vehicle copVehicle6 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 1127131465, 70);
+            Vehicle copVehicle7 = Function.Call<Vehicle>(Hash.GET_CLOSEST_VEHICLE, pp.X, pp.Y, pp.Z, radius, 2647026068, 70);
+            Prop nearbyTelescope = Function.Call<Prop>(Hash.GET_CLOSEST_OBJECT_OF_TYPE, pp.X, pp.Y, pp.Z, radius, 1186047406, true);
             // When the add-on is off, the offence checks and the ticket and chase steps are all
             // skipped.
             if (!modActive) { return; }
             else
             {
-                if (Entity.Exists(border1) || Entity.Exists(border2) || Entity.Exists(border3) || Entity.Exists(border4) || Entity.Exists(border5) || Entity.Exists(border6) || Entity.Exists(border7) || (Entity.Exists(safezone501) && modActive))
+                if (Entity.Exists(copVehicle1) || Entity.Exists(copVehicle2) || Entity.Exists(copVehicle3) || Entity.Exists(copVehicle4) || Entity.Exists(copVehicle5) || Entity.Exists(copVehicle6) || Entity.Exists(copVehicle7) || (Entity.Exists(nearbyTelescope) && modActive))
                 {
                     float speed = vehicle.Speed;
                     // vehicle.Speed is in metres per second, so this band is about 130 to 151
