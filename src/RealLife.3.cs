@@ -38,7 +38,7 @@ public class RealLife : Script {
 	{
 		Player player = Game.Player;
 		GTA.Ped PlayerPed = Game.Player.Character;
-		Vehicle oldVehicle = Function.Call <GTA.Vehicle> (Hash.GET_VEHICLE_PED_IS_IN, PlayerPed, false);
+		Vehicle playerVehicle = Function.Call <GTA.Vehicle> (Hash.GET_VEHICLE_PED_IS_IN, PlayerPed, false);
 		Vector3 PlayerPosition = PlayerPed.Position;
 		// The cars spawn once per script load; the flag is set before Wait so a later tick never
 		// spawns them again.
@@ -92,7 +92,7 @@ public class RealLife : Script {
 		}
 		// Everything below reads the player's vehicle, so it runs only while the player sits in
 		// one.
-		if (!Entity.Exists (oldVehicle)) {
+		if (!Entity.Exists (playerVehicle)) {
 			return;
 		}
 		float speedRadarRadius = 350f;
@@ -104,7 +104,7 @@ public class RealLife : Script {
 		Vehicle SpeedCam4 = Function.Call<GTA.Vehicle>(Hash.GET_CLOSEST_VEHICLE, PlayerPosition.X, PlayerPosition.Y, PlayerPosition.Z, speedRadarRadius, 2321795001, 70);
 		Vehicle SpeedCam5 = Function.Call<GTA.Vehicle>(Hash.GET_CLOSEST_VEHICLE, PlayerPosition.X, PlayerPosition.Y, PlayerPosition.Z, speedRadarRadius, 4260343491, 70);
 		if ((Entity.Exists (SpeedCam1)) || (Entity.Exists (SpeedCam2)) || (Entity.Exists (SpeedCam3)) || (Entity.Exists (SpeedCam4)) || (Entity.Exists (SpeedCam5))) { // Check if any police vehicle is nearby.
-			float currentSpeed = oldVehicle.Speed;
+			float currentSpeed = playerVehicle.Speed;
 			// Bounds are exclusive, so a speed of exactly 38 or 42 gets no message.
 			if ((currentSpeed > 38) && (currentSpeed < 42)) 
 			{
@@ -125,7 +125,7 @@ public class RealLife : Script {
 				Wait (60000);
 				PrintText ("POLICE: Please slow down, you're driving over the speed limit!", 3500);
 			}
-			float vehicleHealth = oldVehicle.EngineHealth; 
+			float vehicleHealth = playerVehicle.EngineHealth; 
 			// Bands are exclusive: health above 860, or exactly 700 or 500, gives no message.
 			if ((vehicleHealth < 860f) && (vehicleHealth > 700f))
 			{
