@@ -14,10 +14,10 @@ public class RealLife : Script
     private bool timerStarted = false;
     /// <summary>
     /// The settings file is read once, when the script is constructed, and each field reads it
-    /// separately; 33 and 34 are the defaults if the entry is missing.
+    /// separately; PageUp and PageDown are the defaults if the entry is missing.
     /// </summary>
-    private int keypresson = ScriptSettings.Load("scripts\\RealLife.ini").GetValue<int>("SETTING", "turnmodon", 33);
-    private int keypressoff = ScriptSettings.Load("scripts\\RealLife.ini").GetValue<int>("SETTING", "turnmodoff", 34);
+    private int keypresson = ScriptSettings.Load("scripts\\RealLife.ini").GetValue<int>("SETTING", "turnmodon", (int)System.Windows.Forms.Keys.PageUp);
+    private int keypressoff = ScriptSettings.Load("scripts\\RealLife.ini").GetValue<int>("SETTING", "turnmodoff", (int)System.Windows.Forms.Keys.PageDown);
     private bool modActive = true;
     private bool cops = false;
     private bool welcomeMessage = false;
