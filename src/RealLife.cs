@@ -243,7 +243,7 @@ public class RealLife : Script
                         payTicket();
                         player.WantedLevel = 0;
                         warning = 0;
-                        if(accepted) accepted = false;
+                        accepted = false;
                         questionActive = false;
                         timerStarted = false;
                         noWarning = false;
@@ -255,7 +255,7 @@ public class RealLife : Script
                         // Refusing raises the wanted level to 2, which starts the chase.
                         player.WantedLevel = 2;
                         warning = 0;
-                        if(refused) refused = false;
+                        refused = false;
                         questionActive = false;
                         timerStarted = false;
                         noWarning = false;
